@@ -1,0 +1,58 @@
+/*
+ * Success screen whose Close button launches the installed application through explorer and then
+ * exits setup.
+ */
+using System;
+using System.IO;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using SetupHelper.InstallRequirements;
+using SetupHelper.Platform;
+using Application = System.Windows.Application;
+using ProcessStartInfo = System.Diagnostics.ProcessStartInfo;
+
+namespace SetupHelper.Views
+{
+    public partial class EndSuccess : UserControl
+    {
+        public EndSuccess()
+        {
+            InitializeComponent();
+        }
+
+        private void OnClickClose(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                // Uses the shortcut when its file exists; otherwise the executable path is passed
+                // to explorer.
+                var launchPath = File.Exists(PelvatoInstaller.ShortcutPath()) ? PelvatoInstaller.ShortcutPath() : PelvatoInstaller.ExePath();
+
+                var appLauncher = new ProcessStartInfo("explorer", launchPath);
+
+                using (var exp = System.Diagnostics.Process.Start(appLauncher))
+                {
+                    // Polls every 200 ms until at least one process named ApplicationPlatform.Name
+                    // is running.
+                    while (System.Diagnostics.Process.GetProcessesByName(ApplicationPlatform.Name).Length < 1)
+                    {
+                        Thread.Sleep(200);
+                    }
+
+                    exp?.Close();
+                }
+            }
+            catch (Exception ex)
+            {
+                Service.Logger.Log<EndSuccess>(ex);
+            }
+            finally
+            {
+                // Runs both on success and after a logged exception, so setup always exits after
+                // Close.
+                Application.Current?.Shutdown();
+            }
+        }
+    }
+}
