@@ -20,7 +20,7 @@ namespace SetupHelper.Platform
 
         private static Platform GetPlatform()
         {
-            const string CurrentPlatform = "Pelvato";
+            const string CurrentPlatform = ReplacingConstants.PlatformId;
             if (string.IsNullOrWhiteSpace(CurrentPlatform))
             {
                 return Pelvato.Instance;

@@ -12,5 +12,14 @@ namespace SetupHelper.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://installers.example/downloads")]
+        public string DownloadBaseUrl {
+            get {
+                return ((string)(this["DownloadBaseUrl"]));
+            }
+        }
     }
 }

@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using SetupHelper.InstallRequirements;
+using SetupHelper.Properties;
 using SetupHelper.Service.Progress;
 using SetupHelper.Service.Download;
 
@@ -147,8 +148,7 @@ namespace SetupHelper.Service.Download
         
         private static Uri GetDownloadUrl(InstallRequirement installRequirement)
         {
-            const string baseUrl = "https://installers.example/downloads";
-            var downloadUrlString = baseUrl + "/" + installRequirement.RelativeFilePath;
+            var downloadUrlString = Settings.Default.DownloadBaseUrl + "/" + installRequirement.RelativeFilePath;
             Log("GetDownloadUrl returning=>" + downloadUrlString);
             return new Uri(downloadUrlString);
         }
