@@ -33,9 +33,9 @@ namespace SetupHelper.Views
 
                 using (var exp = System.Diagnostics.Process.Start(appLauncher))
                 {
-                    // Polls every 200 ms until at least one process named ApplicationPlatform.Name
-                    // is running.
-                    while (System.Diagnostics.Process.GetProcessesByName(ApplicationPlatform.Name).Length < 1)
+                    // Polls every 200 ms, for at most 30 seconds, until at least one process named
+                    // ApplicationPlatform.Name is running.
+                    for (var polls = 0; polls < 150 && System.Diagnostics.Process.GetProcessesByName(ApplicationPlatform.Name).Length < 1; polls++)
                     {
                         Thread.Sleep(200);
                     }
