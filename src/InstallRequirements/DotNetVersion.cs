@@ -108,8 +108,8 @@ namespace SetupHelper.InstallRequirements
                 return false;
             }
 
-            var isAspNetInstalled = false;
-            var isRuntimeInstalled = false;
+            var isNetCoreRuntimeInstalled = false;
+            var isDesktopRuntimeInstalled = false;
             foreach (var runtime in output)
             {
                 if (string.IsNullOrWhiteSpace(runtime))
@@ -117,25 +117,25 @@ namespace SetupHelper.InstallRequirements
                     continue;
                 }
 
-                var runTimeIsValid = runtime.StartsWith("Microsoft.NETCore.App", StringComparison.OrdinalIgnoreCase)
+                var netCoreRuntimeIsValid = runtime.StartsWith("Microsoft.NETCore.App", StringComparison.OrdinalIgnoreCase)
                     && !runtime.Contains("(x86)")
                     && RuntimeVersionMeetsMinVersion(runtime, minVersion);
 
-                if (!isAspNetInstalled && runTimeIsValid)
+                if (!isNetCoreRuntimeInstalled && netCoreRuntimeIsValid)
                 {
-                    isAspNetInstalled = true;
+                    isNetCoreRuntimeInstalled = true;
                 }
 
                 var desktopRuntimeIsValid = runtime.StartsWith("Microsoft.WindowsDesktop.App", StringComparison.OrdinalIgnoreCase)
                     && !runtime.Contains("(x86)")
                     && RuntimeVersionMeetsMinVersion(runtime, minVersion);
 
-                if (!isRuntimeInstalled && desktopRuntimeIsValid)
+                if (!isDesktopRuntimeInstalled && desktopRuntimeIsValid)
                 {
-                    isRuntimeInstalled = true;
+                    isDesktopRuntimeInstalled = true;
                 }
 
-                if (isAspNetInstalled && isRuntimeInstalled)
+                if (isNetCoreRuntimeInstalled && isDesktopRuntimeInstalled)
                 {
                     break;
                 }
@@ -146,7 +146,7 @@ namespace SetupHelper.InstallRequirements
                 throw new Exception($"Errors encountered while checking if .NET 6 Runtime is installed: {errors}");
             }
 
-            return isAspNetInstalled && isRuntimeInstalled;
+            return isNetCoreRuntimeInstalled && isDesktopRuntimeInstalled;
         }
 
         private bool RuntimeVersionMeetsMinVersion(string runtime, Version minVersion)
