@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
@@ -178,13 +179,13 @@ namespace SetupHelper.InstallRequirements
             return string.Compare(dotNetVersion, "394802", StringComparison.InvariantCultureIgnoreCase) >= 0;
         }
 
-        private bool StartWithOutputRedirect(ProcessStartInfo info, out System.Collections.Generic.IList<string> data, out StringBuilder errors)
+        private bool StartWithOutputRedirect(ProcessStartInfo info, out IList<string> data, out StringBuilder errors)
         {
-            data = new System.Collections.Generic.List<string>();
+            data = new List<string>();
             errors = new StringBuilder();
             try
             {
-                var tempData = new System.Collections.Generic.List<string>();
+                var tempData = new List<string>();
                 var tempErrors = new StringBuilder();
 
                 using (var process = new Process())
