@@ -66,7 +66,7 @@ namespace SetupHelper.Views
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
                 RefreshBlockingProcessesListView(processes.ConvertAll(b => b.DisplayName));
-            })); ;
+            }));
         }
     }
 }
