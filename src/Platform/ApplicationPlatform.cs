@@ -1,5 +1,4 @@
 using System;
-using SetupHelper.Platform;
 
 namespace SetupHelper.Platform
 {

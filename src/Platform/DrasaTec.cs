@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using SetupHelper.Platform;
 
 namespace SetupHelper.Platform
 {

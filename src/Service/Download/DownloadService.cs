@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using SetupHelper.InstallRequirements;
 using SetupHelper.Properties;
 using SetupHelper.Service.Progress;
-using SetupHelper.Service.Download;
 
 namespace SetupHelper.Service.Download
 {

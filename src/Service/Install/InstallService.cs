@@ -1,7 +1,6 @@
 using System;
 using SetupHelper.InstallRequirements;
 using SetupHelper.Service.Progress;
-using SetupHelper.Service.Install;
 
 namespace SetupHelper.Service.Install
 {

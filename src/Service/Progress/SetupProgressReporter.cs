@@ -1,5 +1,4 @@
 using System;
-using SetupHelper.Service.Progress;
 
 namespace SetupHelper.Service.Progress
 {
