@@ -31,7 +31,7 @@ namespace SetupHelper.Views
 
                 var appLauncher = new ProcessStartInfo("explorer", launchPath);
 
-                using (var exp = System.Diagnostics.Process.Start(appLauncher))
+                using (var explorerProcess = System.Diagnostics.Process.Start(appLauncher))
                 {
                     // Polls every 200 ms, for at most 30 seconds, until at least one process named
                     // ApplicationPlatform.Name is running.
@@ -40,7 +40,7 @@ namespace SetupHelper.Views
                         Thread.Sleep(200);
                     }
 
-                    exp?.Close();
+                    explorerProcess?.Close();
                 }
             }
             catch (Exception ex)
