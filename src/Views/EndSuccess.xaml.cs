@@ -3,6 +3,7 @@
  * exits setup.
  */
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using System.Windows;
@@ -10,7 +11,6 @@ using System.Windows.Controls;
 using SetupHelper.InstallRequirements;
 using SetupHelper.Platform;
 using Application = System.Windows.Application;
-using ProcessStartInfo = System.Diagnostics.ProcessStartInfo;
 
 namespace SetupHelper.Views
 {
@@ -31,11 +31,11 @@ namespace SetupHelper.Views
 
                 var appLauncher = new ProcessStartInfo("explorer", launchPath);
 
-                using (var explorerProcess = System.Diagnostics.Process.Start(appLauncher))
+                using (var explorerProcess = Process.Start(appLauncher))
                 {
                     // Polls every 200 ms, for at most 30 seconds, until at least one process named
                     // ApplicationPlatform.Name is running.
-                    for (var polls = 0; polls < 150 && System.Diagnostics.Process.GetProcessesByName(ApplicationPlatform.Name).Length < 1; polls++)
+                    for (var polls = 0; polls < 150 && Process.GetProcessesByName(ApplicationPlatform.Name).Length < 1; polls++)
                     {
                         Thread.Sleep(200);
                     }
